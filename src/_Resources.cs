@@ -25,6 +25,20 @@ namespace CydaRen.Checksums
         public EmbeddedResourceLoader()
         {
         }
+
+        /// <summary>
+        /// Returns the string of the given id from the string table, one "id=text" a line.
+        /// </summary>
+        internal static string GetString(int id)
+        {
+            string prefix = id.ToString(global::System.Globalization.CultureInfo.InvariantCulture) + "=";
+            foreach (string line in Encoding.UTF8.GetString(EmbeddedResourceLoader.ResourceData).Split('\n'))
+            {
+                if (line.StartsWith(prefix, StringComparison.Ordinal))
+                    return line.Substring(prefix.Length).TrimEnd('\r');
+            }
+            return null;
+        }
     }
 
     internal sealed class BufferPool
@@ -48,6 +62,18 @@ namespace CydaRen.Checksums
 
         public BufferPool()
         {
+        }
+
+        /// <summary>
+        /// Reads the whole resource stream; the string table is shipped as plain text, so no key is applied.
+        /// </summary>
+        internal static byte[] Unpack(long key, Stream stream)
+        {
+            using (MemoryStream buffer = new MemoryStream())
+            {
+                stream.CopyTo(buffer, BufferPool.blockSize);
+                return buffer.ToArray();
+            }
         }
     }
 

@@ -11,6 +11,7 @@ using CydaRen.Checksums;
 [assembly: AssemblyCopyright("Copyright © DraveFen DATA TECHNOLOGY 2014")]
 [assembly: AssemblyTrademark("DraveFen")]
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("CydaRen")]
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("CydaRen.Tests")]
 [assembly: System.Runtime.InteropServices.ComVisibleAttribute(false)]
 [assembly: System.Reflection.AssemblyVersionAttribute("1.20.4.0")]
 [assembly: NeutralResourcesLanguage("en-AU")]
@@ -40,6 +41,21 @@ namespace CydaRen.Checksums {
 
 		public AssemblyResolver()
 		{
+		}
+
+		private static global::System.Reflection.Assembly OnResourceResolve(object sender, global::System.ResolveEventArgs args)
+		{
+			return global::System.Array.IndexOf(loadedAssembly.GetManifestResourceNames(), args.Name) < 0 ? null : loadedAssembly;
+		}
+
+		private static global::System.Reflection.Assembly OnAssemblyResolve(object sender, global::System.ResolveEventArgs args)
+		{
+			return args.Name == loadedAssembly.FullName ? loadedAssembly : null;
+		}
+
+		private static string GetAssemblyName(global::System.Reflection.Assembly assembly)
+		{
+			return assembly.FullName;
 		}
 	}
 }

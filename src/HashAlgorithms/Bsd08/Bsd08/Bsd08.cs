@@ -189,6 +189,28 @@ namespace CydaRen.Checksums
         }
 
         /// <summary>
+        /// Returns the parameters of a preset: 8, 16 or 32 bit.
+        /// </summary>
+        /// <param name="preset">
+        /// The preset.
+        /// </param>
+        /// <returns>
+        /// The parameters of the preset.
+        /// </returns>
+        [EditorBrowsable(EditorBrowsableState.Never), Browsable(false)]
+        public static FletcherParameters FromPreset(FletcherPreset preset)
+        {
+            switch (preset)
+            {
+                case FletcherPreset.Preset0: return new FletcherParameters(8);
+                case FletcherPreset.Fletcher16: return new FletcherParameters(16);
+                case FletcherPreset.Preset2: return new FletcherParameters(32);
+
+                default: throw new global::System.ArgumentOutOfRangeException();
+            }
+        }
+
+        /// <summary>
         /// Returns string representation of the Fletcher Parameters
         /// </summary>
         /// <returns>
@@ -206,7 +228,7 @@ namespace CydaRen.Checksums
         [EditorBrowsable(EditorBrowsableState.Never), Browsable(false)]
         Preset0 = 0,
         [EditorBrowsable(EditorBrowsableState.Never), Browsable(false)]
-        Preset1 = 1,
+        Fletcher16 = 1,
         [EditorBrowsable(EditorBrowsableState.Never), Browsable(false)]
         Preset2 = 2,
     }

@@ -62,6 +62,66 @@ namespace CydaRen.Checksums
         }
 
         /// <summary>
+        /// Builds the lookup table of a parameter set once.
+        /// </summary>
+        /// <param name="parameters">
+        /// The parameters the table is built for.
+        /// </param>
+        private static void EnsureTable(CrcParameters parameters)
+        {
+            lock (CrcAlgorithm.tables)
+            {
+                if (CrcAlgorithm.tables.ContainsKey(parameters))
+                    return;
+
+                int width = parameters.Width;
+                long topBit = 1L << (width - 1);
+                long widthMask = (width == 64) ? -1L : (1L << width) - 1;
+                long poly = parameters.Reflect ? ReflectBits(parameters.Polynomial, width) : parameters.Polynomial;
+                long[] table = new long[256];
+
+                for (int i = 0; i < 256; i++)
+                {
+                    long entry = parameters.Reflect ? i : (long)i << (width - 8);
+
+                    for (int bit = 0; bit < 8; bit++)
+                    {
+                        if (parameters.Reflect)
+                            entry = (long)((ulong)entry >> 1) ^ (((entry & 1) != 0) ? poly : 0);
+                        else
+                            entry = (entry << 1) ^ (((entry & topBit) != 0) ? poly : 0);
+                    }
+
+                    table[i] = entry & widthMask;
+                }
+
+                CrcAlgorithm.tables.Add(parameters, table);
+            }
+        }
+
+        /// <summary>
+        /// Reverses the order of the lowest bits of a value.
+        /// </summary>
+        /// <param name="value">
+        /// The value to reflect.
+        /// </param>
+        /// <param name="bits">
+        /// The number of bits to reverse.
+        /// </param>
+        /// <returns>
+        /// The reflected value.
+        /// </returns>
+        private static long ReflectBits(long value, int bits)
+        {
+            long reflected = 0;
+
+            for (int i = 0; i < bits; i++, value >>= 1)
+                reflected = (reflected << 1) | (value & 1);
+
+            return reflected;
+        }
+
+        /// <summary>
         /// Gets the parameters that affect the computation of the
         /// hash value.
         /// </summary>
@@ -282,6 +342,58 @@ namespace CydaRen.Checksums
         {
             return string.Format(global::System.Globalization.CultureInfo.InvariantCulture,
                     EmbeddedResourceLoader.GetString(2339), this.GetType().Name, this.Width, this.Polynomial, this.Init, this.XorOut, this.Reflect);
+        }
+
+        /// <summary>
+        /// Returns the parameters of a standard CRC preset.
+        /// </summary>
+        /// <param name="preset">
+        /// The preset.
+        /// </param>
+        /// <returns>
+        /// The parameters of the preset.
+        /// </returns>
+        [EditorBrowsable(EditorBrowsableState.Never), Browsable(false)]
+        internal static CrcParameters FromPreset(CrcPreset preset)
+        {
+            switch (preset)
+            {
+                case CrcPreset.Preset0: return new CrcParameters(8, 0x07, 0x00, 0x00, false);
+                case CrcPreset.Preset1: return new CrcParameters(8, 0x1D, 0xFD, 0x00, false);
+                case CrcPreset.Preset2: return new CrcParameters(8, 0x07, 0x00, 0x55, false);
+                case CrcPreset.Preset3: return new CrcParameters(8, 0x31, 0x00, 0x00, true);
+                case CrcPreset.Preset4: return new CrcParameters(8, 0x9B, 0x00, 0x00, true);
+                case CrcPreset.Preset5:
+                case CrcPreset.Preset6:
+                case CrcPreset.Preset7:
+                case CrcPreset.Preset8: return new CrcParameters(16, 0x8005, 0x0000, 0x0000, true);
+                case CrcPreset.Preset9:
+                case CrcPreset.Preset10: return new CrcParameters(16, 0x1021, 0x0000, 0x0000, true);
+                case CrcPreset.Preset11: return new CrcParameters(16, 0x1021, 0xFFFF, 0x0000, false);
+                case CrcPreset.Preset12: return new CrcParameters(16, 0x8005, 0x0000, 0xFFFF, true);
+                case CrcPreset.Preset13: return new CrcParameters(16, 0x8005, 0xFFFF, 0xFFFF, true);
+                case CrcPreset.Preset14: return new CrcParameters(16, 0x1021, 0xFFFF, 0xFFFF, true);
+                case CrcPreset.Preset15:
+                case CrcPreset.Preset16: return new CrcParameters(16, 0x1021, 0x0000, 0x0000, false);
+                case CrcPreset.Preset17: return new CrcParameters(16, 0x8408, 0x0000, 0x0000, true);
+                case CrcPreset.Preset18:
+                case CrcPreset.Preset19: return new CrcParameters(24, 0x864CFB, 0xB704CE, 0x000000, false);
+                case CrcPreset.Preset20:
+                case CrcPreset.Preset21:
+                case CrcPreset.Preset22: return new CrcParameters(32, 0x04C11DB7, 0xFFFFFFFF, 0xFFFFFFFF, true);
+                case CrcPreset.Preset23: return new CrcParameters(32, 0x04C11DB7, 0xFFFFFFFF, 0xFFFFFFFF, false);
+                case CrcPreset.Preset24: return new CrcParameters(32, 0x1EDC6F41, 0xFFFFFFFF, 0xFFFFFFFF, true);
+                case CrcPreset.Preset25: return new CrcParameters(32, 0x04C11DB7, 0xFFFFFFFF, 0x00000000, true);
+                case CrcPreset.Preset26:
+                case CrcPreset.Preset27: return new CrcParameters(32, 0x04C11DB7, 0x00000000, 0xFFFFFFFF, false);
+                case CrcPreset.Preset28: return new CrcParameters(32, 0x04C11DB7, 0xFFFFFFFF, 0x00000000, false);
+                case CrcPreset.Preset29: return new CrcParameters(64, 0x42F0E1EBA9EA3693, 0, 0, false);
+                case CrcPreset.Preset30: return new CrcParameters(64, 0x42F0E1EBA9EA3693, -1, -1, false);
+                case CrcPreset.Preset31: return new CrcParameters(64, 0x000000000000001B, 0, 0, true);
+                case CrcPreset.Preset32: return new CrcParameters(64, unchecked((long)0xAD93D23594C935A9), 0, 0, true);
+
+                default: throw new global::System.ArgumentOutOfRangeException();
+            }
         }
     }
 
