@@ -5,8 +5,6 @@ using CydaRen.Checksums;
 using Xunit;
 using DraveFenIO = DraveFen.SDK.DraveFenIO;
 
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace CydaRen.Tests
 {
     public class ChecksumTests
