@@ -17,6 +17,7 @@ namespace CydaRen.Tests
             System.Security.Cryptography.HashAlgorithm crc = DraveFenIO.HashAlgorithm.Create();
 
             Assert.Equal(new byte[] { 0xCB, 0xF4, 0x39, 0x26 }, crc.ComputeHash(CheckInput));
+            Assert.Equal("CydaRen.Checksums.CrcAlgorithm (CrcParameters: Width=32, Polynomial=0x4C11DB7, Init=0xFFFFFFFF, XorOut=0xFFFFFFFF, Reflect=True)", crc.ToString());
         }
 
         [Fact]

@@ -3,7 +3,7 @@ using System.ComponentModel;
 
 namespace CydaRen.Checksums
 {
-    internal sealed class FletcherAlgorithm : global::DraveFen.SDK.DraveFenIO.HashAlgorithm
+    internal sealed class FletcherAlgorithm : global::DraveFen.SDK.DraveFenIO.HashAlgorithm, IAlgorithmInfo
     {
         private FletcherParameters parameters;
         private readonly object syncRoot = new global::System.Object();

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace CydaRen.Checksums
 {
-    internal sealed partial class CrcAlgorithm : global::DraveFen.SDK.DraveFenIO.HashAlgorithm
+    internal sealed partial class CrcAlgorithm : global::DraveFen.SDK.DraveFenIO.HashAlgorithm, IAlgorithmInfo
     {
         private static Dictionary<CrcParameters, long[]> tables;
         private CrcParameters parameters;
