@@ -41,7 +41,8 @@ namespace CydaRen.Checksums
 
                 base.HashSizeValue = this.parameters.Width;
                 EnsureTable(this.parameters);
-                this.table = CrcAlgorithm.tables[this.parameters];
+                lock (CrcAlgorithm.tables)
+                    this.table = CrcAlgorithm.tables[this.parameters];
 
                 if (this.parameters.Width == 64)
                     mask = 0x00FFFFFFFFFFFFFF;
