@@ -94,11 +94,18 @@ namespace CydaRen.Tests
         }
 
         [Fact]
-        public void LockedLoggerIsReported()
+        public void LockedLoggerIsReportedAndTheNextLoggerIsCheckedOnItsOwn()
         {
+            byte[] memory = new byte[704];
+            memory[0x4C] = 2;
+            memory[0x0F] = 5;
             WriteLogger("COM1.hx", "N16CNA", "5.0", new byte[256], "Error=LOCKED");
+            WriteLogger("COM2.hx", "N24C16IA3", "3.0", memory);
 
-            Assert.Contains(Properties.Resources.LockedDeviceFound, FindAndFix());
+            string text = FindAndFix();
+
+            Assert.Contains(Properties.Resources.LockedDeviceFound, text);
+            Assert.Contains(Properties.Resources.DeviceSettingsRepairSuccess, text);
         }
 
         [Fact]

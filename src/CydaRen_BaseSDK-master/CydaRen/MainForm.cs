@@ -533,6 +533,7 @@ namespace CydaRen
                 List<DraveFenIO.PortInfo> devices = new List<DraveFenIO.PortInfo>();
                 bool memStateLoaded = false;
                 bool memoryStateWithFirmware = false;
+                bool anyToFix = false, anyUpdated = false, anyHardwareFix = false;
 
                 DraveFenIO.ERROR_CODES status = DraveFenIO.DraveFenIO.LT_GetPortInfo(devices, ref memoryCountCom, DraveFenIO.COMMPORT_TYPE.COMMPORT_RS232);
                 if ((status == DraveFenIO.ERROR_CODES.ERR_NONE) && (memoryCountCom > 0))
@@ -576,6 +577,10 @@ namespace CydaRen
                 //Loop through each logger connection and attempt to connect
                 for (indexPort = 0; indexPort < portDevices.Count; indexPort++)
                 {
+                    //Each logger starts with no issue found; the results below cover all the loggers
+                    anyToFix |= somethingToFix; anyUpdated |= deviceUpdated; anyHardwareFix |= hardwareFix;
+                    somethingToFix = firmwareFixReal = firmwareFix = deviceUpdated = hardwareFix = memStateLoaded = memoryStateWithFirmware = false;
+
                     //Attach device to logger: Open Serial Port
                     status = DraveFenIO.DraveFenIO.LT_AttachIO(loggerHandles[indexPort], portDevices[indexPort]);
                     if (status != DraveFenIO.ERROR_CODES.ERR_NONE)
@@ -1399,6 +1404,7 @@ namespace CydaRen
                     DraveFenIO.DraveFenIO.LT_CloseIO(loggerHandles[indexPort]);
                     DraveFenIO.DraveFenIO.LT_Close(loggerHandles[indexPort]);
                 }
+                somethingToFix |= anyToFix; deviceUpdated |= anyUpdated; hardwareFix |= anyHardwareFix;
 
                 if (!somethingToFix && !hardwareFix)
                 {
