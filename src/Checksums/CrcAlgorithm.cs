@@ -18,7 +18,7 @@ namespace CydaRen.Checksums
         /// </summary>
         [EditorBrowsable(EditorBrowsableState.Never), Browsable(false)]
         public CrcAlgorithm()
-            : this(CrcParameters.FromPreset(CrcPreset.Preset20))
+            : this(CrcParameters.FromPreset(CrcPreset.Crc32))
         {
         }
 
@@ -59,7 +59,7 @@ namespace CydaRen.Checksums
         static CrcAlgorithm()
         {
             tables = new Dictionary<CrcParameters, long[]>();
-            EnsureTable(CrcParameters.FromPreset(CrcPreset.Preset20));
+            EnsureTable(CrcParameters.FromPreset(CrcPreset.Crc32));
         }
 
         /// <summary>
@@ -359,39 +359,39 @@ namespace CydaRen.Checksums
         {
             switch (preset)
             {
-                case CrcPreset.Preset0: return new CrcParameters(8, 0x07, 0x00, 0x00, false);
-                case CrcPreset.Preset1: return new CrcParameters(8, 0x1D, 0xFD, 0x00, false);
-                case CrcPreset.Preset2: return new CrcParameters(8, 0x07, 0x00, 0x55, false);
-                case CrcPreset.Preset3: return new CrcParameters(8, 0x31, 0x00, 0x00, true);
-                case CrcPreset.Preset4: return new CrcParameters(8, 0x9B, 0x00, 0x00, true);
-                case CrcPreset.Preset5:
-                case CrcPreset.Preset6:
-                case CrcPreset.Preset7:
-                case CrcPreset.Preset8: return new CrcParameters(16, 0x8005, 0x0000, 0x0000, true);
-                case CrcPreset.Preset9:
-                case CrcPreset.Preset10: return new CrcParameters(16, 0x1021, 0x0000, 0x0000, true);
-                case CrcPreset.Preset11: return new CrcParameters(16, 0x1021, 0xFFFF, 0x0000, false);
-                case CrcPreset.Preset12: return new CrcParameters(16, 0x8005, 0x0000, 0xFFFF, true);
-                case CrcPreset.Preset13: return new CrcParameters(16, 0x8005, 0xFFFF, 0xFFFF, true);
-                case CrcPreset.Preset14: return new CrcParameters(16, 0x1021, 0xFFFF, 0xFFFF, true);
-                case CrcPreset.Preset15:
-                case CrcPreset.Preset16: return new CrcParameters(16, 0x1021, 0x0000, 0x0000, false);
-                case CrcPreset.Preset17: return new CrcParameters(16, 0x8408, 0x0000, 0x0000, true);
-                case CrcPreset.Preset18:
-                case CrcPreset.Preset19: return new CrcParameters(24, 0x864CFB, 0xB704CE, 0x000000, false);
-                case CrcPreset.Preset20:
-                case CrcPreset.Preset21:
-                case CrcPreset.Preset22: return new CrcParameters(32, 0x04C11DB7, 0xFFFFFFFF, 0xFFFFFFFF, true);
-                case CrcPreset.Preset23: return new CrcParameters(32, 0x04C11DB7, 0xFFFFFFFF, 0xFFFFFFFF, false);
-                case CrcPreset.Preset24: return new CrcParameters(32, 0x1EDC6F41, 0xFFFFFFFF, 0xFFFFFFFF, true);
-                case CrcPreset.Preset25: return new CrcParameters(32, 0x04C11DB7, 0xFFFFFFFF, 0x00000000, true);
-                case CrcPreset.Preset26:
-                case CrcPreset.Preset27: return new CrcParameters(32, 0x04C11DB7, 0x00000000, 0xFFFFFFFF, false);
-                case CrcPreset.Preset28: return new CrcParameters(32, 0x04C11DB7, 0xFFFFFFFF, 0x00000000, false);
-                case CrcPreset.Preset29: return new CrcParameters(64, 0x42F0E1EBA9EA3693, 0, 0, false);
-                case CrcPreset.Preset30: return new CrcParameters(64, 0x42F0E1EBA9EA3693, -1, -1, false);
-                case CrcPreset.Preset31: return new CrcParameters(64, 0x000000000000001B, 0, 0, true);
-                case CrcPreset.Preset32: return new CrcParameters(64, unchecked((long)0xAD93D23594C935A9), 0, 0, true);
+                case CrcPreset.Crc8: return new CrcParameters(8, 0x07, 0x00, 0x00, false);
+                case CrcPreset.Crc8ICode: return new CrcParameters(8, 0x1D, 0xFD, 0x00, false);
+                case CrcPreset.Crc8Itu: return new CrcParameters(8, 0x07, 0x00, 0x55, false);
+                case CrcPreset.Crc8Maxim: return new CrcParameters(8, 0x31, 0x00, 0x00, true);
+                case CrcPreset.Crc8Wcdma: return new CrcParameters(8, 0x9B, 0x00, 0x00, true);
+                case CrcPreset.Crc16:
+                case CrcPreset.Crc16Arc:
+                case CrcPreset.Crc16Ibm:
+                case CrcPreset.Crc16Lha: return new CrcParameters(16, 0x8005, 0x0000, 0x0000, true);
+                case CrcPreset.Crc16Ccitt:
+                case CrcPreset.Crc16Kermit: return new CrcParameters(16, 0x1021, 0x0000, 0x0000, true);
+                case CrcPreset.Crc16CcittFalse: return new CrcParameters(16, 0x1021, 0xFFFF, 0x0000, false);
+                case CrcPreset.Crc16Maxim: return new CrcParameters(16, 0x8005, 0x0000, 0xFFFF, true);
+                case CrcPreset.Crc16Usb: return new CrcParameters(16, 0x8005, 0xFFFF, 0xFFFF, true);
+                case CrcPreset.Crc16X25: return new CrcParameters(16, 0x1021, 0xFFFF, 0xFFFF, true);
+                case CrcPreset.Crc16XModem:
+                case CrcPreset.Crc16ZModem: return new CrcParameters(16, 0x1021, 0x0000, 0x0000, false);
+                case CrcPreset.Crc16XKermit: return new CrcParameters(16, 0x8408, 0x0000, 0x0000, true);
+                case CrcPreset.Crc24:
+                case CrcPreset.Crc24OpenPgp: return new CrcParameters(24, 0x864CFB, 0xB704CE, 0x000000, false);
+                case CrcPreset.Crc32:
+                case CrcPreset.Crc32Pkzip:
+                case CrcPreset.Crc32Itu: return new CrcParameters(32, 0x04C11DB7, 0xFFFFFFFF, 0xFFFFFFFF, true);
+                case CrcPreset.Crc32Bzip2: return new CrcParameters(32, 0x04C11DB7, 0xFFFFFFFF, 0xFFFFFFFF, false);
+                case CrcPreset.Crc32Iscsi: return new CrcParameters(32, 0x1EDC6F41, 0xFFFFFFFF, 0xFFFFFFFF, true);
+                case CrcPreset.Crc32JamCrc: return new CrcParameters(32, 0x04C11DB7, 0xFFFFFFFF, 0x00000000, true);
+                case CrcPreset.Crc32Posix:
+                case CrcPreset.Crc32Cksum: return new CrcParameters(32, 0x04C11DB7, 0x00000000, 0xFFFFFFFF, false);
+                case CrcPreset.Crc32Mpeg2: return new CrcParameters(32, 0x04C11DB7, 0xFFFFFFFF, 0x00000000, false);
+                case CrcPreset.Crc64: return new CrcParameters(64, 0x42F0E1EBA9EA3693, 0, 0, false);
+                case CrcPreset.Crc64We: return new CrcParameters(64, 0x42F0E1EBA9EA3693, -1, -1, false);
+                case CrcPreset.Crc64Iso: return new CrcParameters(64, 0x000000000000001B, 0, 0, true);
+                case CrcPreset.Crc64Jones: return new CrcParameters(64, unchecked((long)0xAD93D23594C935A9), 0, 0, true);
 
                 default: throw new global::System.ArgumentOutOfRangeException();
             }
@@ -401,70 +401,70 @@ namespace CydaRen.Checksums
     internal enum CrcPreset
     {
         [EditorBrowsable(EditorBrowsableState.Never), Browsable(false)]
-        Preset0 = 0,
+        Crc8 = 0,
         [EditorBrowsable(EditorBrowsableState.Never), Browsable(false)]
-        Preset1 = 1,
+        Crc8ICode = 1,
         [EditorBrowsable(EditorBrowsableState.Never), Browsable(false)]
-        Preset2 = 2,
+        Crc8Itu = 2,
         [EditorBrowsable(EditorBrowsableState.Never), Browsable(false)]
-        Preset3 = 3,
+        Crc8Maxim = 3,
         [EditorBrowsable(EditorBrowsableState.Never), Browsable(false)]
-        Preset4 = 4,
+        Crc8Wcdma = 4,
         [EditorBrowsable(EditorBrowsableState.Never), Browsable(false)]
-        Preset5 = 5,
+        Crc16 = 5,
         [EditorBrowsable(EditorBrowsableState.Never), Browsable(false)]
-        Preset6 = 6,
+        Crc16Arc = 6,
         [EditorBrowsable(EditorBrowsableState.Never), Browsable(false)]
-        Preset7 = 7,
+        Crc16Ibm = 7,
         [EditorBrowsable(EditorBrowsableState.Never), Browsable(false)]
-        Preset8 = 8,
+        Crc16Lha = 8,
         [EditorBrowsable(EditorBrowsableState.Never), Browsable(false)]
-        Preset9 = 9,
+        Crc16Ccitt = 9,
         [EditorBrowsable(EditorBrowsableState.Never), Browsable(false)]
-        Preset10 = 10,
+        Crc16Kermit = 10,
         [EditorBrowsable(EditorBrowsableState.Never), Browsable(false)]
-        Preset11 = 11,
+        Crc16CcittFalse = 11,
         [EditorBrowsable(EditorBrowsableState.Never), Browsable(false)]
-        Preset12 = 12,
+        Crc16Maxim = 12,
         [EditorBrowsable(EditorBrowsableState.Never), Browsable(false)]
-        Preset13 = 13,
+        Crc16Usb = 13,
         [EditorBrowsable(EditorBrowsableState.Never), Browsable(false)]
-        Preset14 = 14,
+        Crc16X25 = 14,
         [EditorBrowsable(EditorBrowsableState.Never), Browsable(false)]
-        Preset15 = 15,
+        Crc16XModem = 15,
         [EditorBrowsable(EditorBrowsableState.Never), Browsable(false)]
-        Preset16 = 16,
+        Crc16ZModem = 16,
         [EditorBrowsable(EditorBrowsableState.Never), Browsable(false)]
-        Preset17 = 17,
+        Crc16XKermit = 17,
         [EditorBrowsable(EditorBrowsableState.Never), Browsable(false)]
-        Preset18 = 18,
+        Crc24 = 18,
         [EditorBrowsable(EditorBrowsableState.Never), Browsable(false)]
-        Preset19 = 19,
+        Crc24OpenPgp = 19,
         [EditorBrowsable(EditorBrowsableState.Never), Browsable(false)]
-        Preset20 = 20,
+        Crc32 = 20,
         [EditorBrowsable(EditorBrowsableState.Never), Browsable(false)]
-        Preset21 = 21,
+        Crc32Pkzip = 21,
         [EditorBrowsable(EditorBrowsableState.Never), Browsable(false)]
-        Preset22 = 22,
+        Crc32Itu = 22,
         [EditorBrowsable(EditorBrowsableState.Never), Browsable(false)]
-        Preset23 = 23,
+        Crc32Bzip2 = 23,
         [EditorBrowsable(EditorBrowsableState.Never), Browsable(false)]
-        Preset24 = 24,
+        Crc32Iscsi = 24,
         [EditorBrowsable(EditorBrowsableState.Never), Browsable(false)]
-        Preset25 = 25,
+        Crc32JamCrc = 25,
         [EditorBrowsable(EditorBrowsableState.Never), Browsable(false)]
-        Preset26 = 26,
+        Crc32Posix = 26,
         [EditorBrowsable(EditorBrowsableState.Never), Browsable(false)]
-        Preset27 = 27,
+        Crc32Cksum = 27,
         [EditorBrowsable(EditorBrowsableState.Never), Browsable(false)]
-        Preset28 = 28,
+        Crc32Mpeg2 = 28,
         [EditorBrowsable(EditorBrowsableState.Never), Browsable(false)]
-        Preset29 = 29,
+        Crc64 = 29,
         [EditorBrowsable(EditorBrowsableState.Never), Browsable(false)]
-        Preset30 = 30,
+        Crc64We = 30,
         [EditorBrowsable(EditorBrowsableState.Never), Browsable(false)]
-        Preset31 = 31,
+        Crc64Iso = 31,
         [EditorBrowsable(EditorBrowsableState.Never), Browsable(false)]
-        Preset32 = 32,
+        Crc64Jones = 32,
     }
 }

@@ -16,7 +16,7 @@ namespace CydaRen.Checksums
         /// </summary>
         [EditorBrowsable(EditorBrowsableState.Never), Browsable(false)]
         public FletcherAlgorithm()
-            : this(FletcherParameters.FromPreset(FletcherPreset.Preset2))
+            : this(FletcherParameters.FromPreset(FletcherPreset.Fletcher32))
         {
         }
 
@@ -202,9 +202,9 @@ namespace CydaRen.Checksums
         {
             switch (preset)
             {
-                case FletcherPreset.Preset0: return new FletcherParameters(8);
+                case FletcherPreset.Fletcher8: return new FletcherParameters(8);
                 case FletcherPreset.Fletcher16: return new FletcherParameters(16);
-                case FletcherPreset.Preset2: return new FletcherParameters(32);
+                case FletcherPreset.Fletcher32: return new FletcherParameters(32);
 
                 default: throw new global::System.ArgumentOutOfRangeException();
             }
@@ -226,10 +226,10 @@ namespace CydaRen.Checksums
     internal enum FletcherPreset
     {
         [EditorBrowsable(EditorBrowsableState.Never), Browsable(false)]
-        Preset0 = 0,
+        Fletcher8 = 0,
         [EditorBrowsable(EditorBrowsableState.Never), Browsable(false)]
         Fletcher16 = 1,
         [EditorBrowsable(EditorBrowsableState.Never), Browsable(false)]
-        Preset2 = 2,
+        Fletcher32 = 2,
     }
 }
