@@ -330,7 +330,7 @@ namespace CydaRen
             worker.DoWork += new DoWorkEventHandler(ScanFixThread);
             worker.WorkerReportsProgress = true;
             worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(FixLoggersCompleted);
-            this.FixLoggers(true);  //Disable button
+            this.SetTaskInProgress(true);  //Disable button
             try
             {
                 worker.RunWorkerAsync();
@@ -338,7 +338,7 @@ namespace CydaRen
             catch
             {
                 //Error - re-enable button & worker
-                this.FixLoggers(false);
+                this.SetTaskInProgress(false);
                 worker.Dispose();
 
                 //Display failed message
@@ -350,7 +350,7 @@ namespace CydaRen
         /// Change Cursor to hourglass, and disable the Start button 
         /// </summary>
         /// <param name="disable">True, if task in progress; False to reverse effects</param>
-        private void FixLoggers(bool disable)
+        private void SetTaskInProgress(bool disable)
         {
             //Change default cursor based on if task is in progress (or not)
             UseWaitCursor = disable;
@@ -380,7 +380,7 @@ namespace CydaRen
             if (IsDisposed || Disposing)
                 return;
 
-            this.FixLoggers(false);
+            this.SetTaskInProgress(false);
 
             //Error - display to user
             if (e.Error != null)
@@ -464,7 +464,7 @@ namespace CydaRen
                             DraveFenIO.RawProduct rawProduct_hx = new DraveFenIO.RawProduct();
                             lStatus = DraveFenIO.DraveFenDLL.LT_GetRaw(ltHandle, ref rawProduct_hx);
 
-                            bool memoryPasses = false;
+                            bool memoryFailed = false;
                             int numOfFFBytes = 0;
                             if ((product.DeviceModel == DraveFenIO.DEVICE_TYPE.N24C16IA3) || (product.DeviceModel == DraveFenIO.DEVICE_TYPE.N24C16IA5))
                             {
@@ -479,11 +479,11 @@ namespace CydaRen
 
                                 if (numOfFFBytes > 20)
                                 {
-                                    memoryPasses = true;    //"Failed" memory so just ignore for rest of code
+                                    memoryFailed = true;    //"Failed" memory so just ignore for rest of code
                                 }
 
                                 //Add up valid HX files each time
-                                if (!memoryPasses)
+                                if (!memoryFailed)
                                 {
                                     payload[indexMem] = rawProduct_hx;
                                     scanCount++;
@@ -523,8 +523,8 @@ namespace CydaRen
                 bool deviceUpdated = false;
                 bool hardwareFix = false;
 
-                int memoryCountCom = 0;
-                int memoryCountUsbHID = 0;
+                int portCountCom = 0;
+                int portCountUsbHID = 0;
                 int indexPort = 0;
                 int indexMem = 0;
 
@@ -535,8 +535,8 @@ namespace CydaRen
                 bool memoryStateWithFirmware = false;
                 bool anyToFix = false, anyUpdated = false, anyHardwareFix = false;
 
-                DraveFenIO.ERROR_CODES status = DraveFenIO.DraveFenIO.LT_GetPortInfo(devices, ref memoryCountCom, DraveFenIO.COMMPORT_TYPE.COMMPORT_RS232);
-                if ((status == DraveFenIO.ERROR_CODES.ERR_NONE) && (memoryCountCom > 0))
+                DraveFenIO.ERROR_CODES status = DraveFenIO.DraveFenIO.LT_GetPortInfo(devices, ref portCountCom, DraveFenIO.COMMPORT_TYPE.COMMPORT_RS232);
+                if ((status == DraveFenIO.ERROR_CODES.ERR_NONE) && (portCountCom > 0))
                 {
                     portDevices.AddRange(devices);
                     devices.Clear();
@@ -547,8 +547,8 @@ namespace CydaRen
                     return;
                 }
 
-                status = DraveFenIO.DraveFenIO.LT_GetPortInfo(devices, ref memoryCountUsbHID, DraveFenIO.COMMPORT_TYPE.COMMPORT_USB_HID);
-                if ((status == DraveFenIO.ERROR_CODES.ERR_NONE) && (memoryCountUsbHID > 0))
+                status = DraveFenIO.DraveFenIO.LT_GetPortInfo(devices, ref portCountUsbHID, DraveFenIO.COMMPORT_TYPE.COMMPORT_USB_HID);
+                if ((status == DraveFenIO.ERROR_CODES.ERR_NONE) && (portCountUsbHID > 0))
                 {
                     portDevices.AddRange(devices);
                     devices.Clear();
@@ -693,8 +693,8 @@ namespace CydaRen
                             firmwareFix = true;
                             somethingToFix = true;
                         }
-                        byte[] ChkHidCRC = GetMemRegionCalculatedCRCForStartType1(rawProduct.Memory.Data);
-                        if ((rawProduct.Memory.Data[128] != ChkHidCRC[0]) || (rawProduct.Memory.Data[129] != ChkHidCRC[1]))
+                        byte[] checkHiddenCRC = GetMemRegionCalculatedCRCForStartType1(rawProduct.Memory.Data);
+                        if ((rawProduct.Memory.Data[128] != checkHiddenCRC[0]) || (rawProduct.Memory.Data[129] != checkHiddenCRC[1]))
                         {
                             firmwareFixReal = true;
                             somethingToFix = true;
