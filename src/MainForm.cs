@@ -58,18 +58,12 @@ namespace CydaRen
                 return new byte[1];
 
             ulong highLimit = offset + numBytes;
-            int memoryListCount = Memory.Count;
-            if ((long)highLimit > memoryListCount)
+            if ((long)highLimit > Memory.Count)
                 return new byte[1];
-
-            List<byte> bytes = Memory;
 
             int intOffset = Convert.ToInt32(offset);
             int intNumBytes = Convert.ToInt32(numBytes);
-            List<byte> byteList = bytes.GetRange(intOffset, intNumBytes);
-            byte[] inData = byteList.ToArray();
-
-            return inData;
+            return Memory.GetRange(intOffset, intNumBytes).ToArray();
         }
 
         /// <summary>
@@ -129,10 +123,7 @@ namespace CydaRen
         /// <returns>Generated CRC</returns>
         private byte[] GetMemoryRegionCRCValue(List<byte> Memory, int offset)
         {
-            List<byte> dataBytes = new List<byte>();
-            dataBytes.AddRange(GetDataRange((uint)offset, 254, Memory));
-
-            return ComputeChecksum(dataBytes.ToArray());
+            return ComputeChecksum(GetDataRange((uint)offset, 254, Memory));
         }
 
 
@@ -144,9 +135,9 @@ namespace CydaRen
         private byte[] GetMemRegionCalculatedCRCForStartType10(List<byte> Memory)
         {
             List<byte> dataBytes = new List<byte>();
-            dataBytes.AddRange(GetDataRange((uint)16, 24, Memory));
-            dataBytes.AddRange(GetDataRange((uint)57, 69, Memory));
-            dataBytes.AddRange(GetDataRange((uint)152, 4, Memory));
+            dataBytes.AddRange(GetDataRange(16, 24, Memory));
+            dataBytes.AddRange(GetDataRange(57, 69, Memory));
+            dataBytes.AddRange(GetDataRange(152, 4, Memory));
 
             return ComputeChecksum(dataBytes.ToArray());
         }
@@ -178,10 +169,10 @@ namespace CydaRen
         private byte[] GetMemRegionCalculatedCRCForStartType9(List<byte> Memory)
         {
             List<byte> dataBytes = new List<byte>();
-            dataBytes.AddRange(GetDataRange((uint)9, 1, Memory));
-            dataBytes.AddRange(GetDataRange((uint)12, 28, Memory));
-            dataBytes.AddRange(GetDataRange((uint)57, 7, Memory));
-            dataBytes.AddRange(GetDataRange((uint)66, 60, Memory));
+            dataBytes.AddRange(GetDataRange(9, 1, Memory));
+            dataBytes.AddRange(GetDataRange(12, 28, Memory));
+            dataBytes.AddRange(GetDataRange(57, 7, Memory));
+            dataBytes.AddRange(GetDataRange(66, 60, Memory));
 
             return ComputeChecksum(dataBytes.ToArray());
         }
@@ -194,24 +185,24 @@ namespace CydaRen
         private byte[] GetMemRegionCalculatedCRCForStartType2(List<byte> Memory)
         {
             List<byte> dataBytes = new List<byte>();
-            dataBytes.AddRange(GetDataRange((uint)16, 24, Memory));
-            dataBytes.AddRange(GetDataRange((uint)57, 7, Memory));
+            dataBytes.AddRange(GetDataRange(16, 24, Memory));
+            dataBytes.AddRange(GetDataRange(57, 7, Memory));
 
             if (Memory[72] > 4)    //Byte[72] = ExtraOptions
             {
-                dataBytes.AddRange(GetDataRange((uint)66, 60, Memory)); //This byte including middle 'reserved' bytes
+                dataBytes.AddRange(GetDataRange(66, 60, Memory)); //This byte including middle 'reserved' bytes
             }
             else if (Memory[72] > 2)
             {
-                dataBytes.AddRange(GetDataRange((uint)71, 55, Memory));  //Exclude middle 'reserved' bytes
+                dataBytes.AddRange(GetDataRange(71, 55, Memory));  //Exclude middle 'reserved' bytes
                 if (Memory[72] > 3)
                 {
-                    dataBytes.AddRange(GetDataRange((uint)66, 4, Memory));
+                    dataBytes.AddRange(GetDataRange(66, 4, Memory));
                 }
             }
             else    //Byte[72] = ExtraOptions
             {
-                dataBytes.AddRange(GetDataRange((uint)72, 54, Memory));  //Exclude middle 'reserved' bytes
+                dataBytes.AddRange(GetDataRange(72, 54, Memory));  //Exclude middle 'reserved' bytes
             }
             return ComputeChecksum(dataBytes.ToArray());
         }
@@ -233,14 +224,14 @@ namespace CydaRen
                 hiddenDataHolderTemp[0] = System.Convert.ToByte(hiddenDataHolderTemp[0] - 8);
             }
 
-            dataBytes.AddRange(GetDataRange((uint)64, 2, Memory));
+            dataBytes.AddRange(GetDataRange(64, 2, Memory));
             if (hiddenDataHolderTemp[0] > 0)   //Factory USB Sample Rate
             {
-                dataBytes.AddRange(GetDataRange((uint)130, 62, Memory));
+                dataBytes.AddRange(GetDataRange(130, 62, Memory));
             }
             else
             {
-                dataBytes.AddRange(GetDataRange((uint)130, System.Convert.ToUInt32(1 + (hiddenCopyFactoryDelayValue * 4)), Memory));
+                dataBytes.AddRange(GetDataRange(130, System.Convert.ToUInt32(1 + (hiddenCopyFactoryDelayValue * 4)), Memory));
             }
             return ComputeChecksum(dataBytes.ToArray());
         }
@@ -253,18 +244,18 @@ namespace CydaRen
         private byte[] GetMemRegionCalculatedCRCForStartType3(List<byte> Memory)
         {
             List<byte> dataBytes = new List<byte>();
-            dataBytes.AddRange(GetDataRange((uint)9, 1, Memory));
-            dataBytes.AddRange(GetDataRange((uint)12, 28, Memory));
-            dataBytes.AddRange(GetDataRange((uint)57, 69, Memory));
+            dataBytes.AddRange(GetDataRange(9, 1, Memory));
+            dataBytes.AddRange(GetDataRange(12, 28, Memory));
+            dataBytes.AddRange(GetDataRange(57, 69, Memory));
 
             byte wifiType = Memory[76];
             if (wifiType == 5)  //2xP Edge Reg / GPS
             {
-                dataBytes.AddRange(GetDataRange((uint)698, 5, Memory));
+                dataBytes.AddRange(GetDataRange(698, 5, Memory));
             }
             else if (wifiType == 3 || wifiType > 5)  //2xP Held Reg / Held GPS
             {
-                dataBytes.AddRange(GetDataRange((uint)697, 6, Memory));
+                dataBytes.AddRange(GetDataRange(697, 6, Memory));
             }
 
             return ComputeChecksum(dataBytes.ToArray());
@@ -374,8 +365,7 @@ namespace CydaRen
         private void FixLoggersCompleted(object source, RunWorkerCompletedEventArgs e)
         {
             //Destroy worker
-            Object worker = ((BackgroundWorker)source);
-            ((BackgroundWorker)worker).Dispose();
+            ((BackgroundWorker)source).Dispose();
 
             if (IsDisposed || Disposing)
                 return;
@@ -722,9 +712,7 @@ namespace CydaRen
                                 rawProduct.Memory.Data[ii] = 0;
                             }
 
-                            List<byte> lstBytes = new List<byte>();
-                            lstBytes.AddRange(GetDataRange((uint)2560, (uint)458, rawProduct.Memory.Data));
-                            byte[] calcCRC = ComputeChecksum(lstBytes.ToArray());
+                            byte[] calcCRC = ComputeChecksum(GetDataRange(2560, 458, rawProduct.Memory.Data));
                             rawProduct.Memory.Data[2548] = calcCRC[0];
                             rawProduct.Memory.Data[2549] = calcCRC[1];
                         }
@@ -825,9 +813,7 @@ namespace CydaRen
                                                             rawProduct.Memory.Data[ii] = 0;
                                                         }
 
-                                                        List<byte> lstBytes = new List<byte>();
-                                                        lstBytes.AddRange(GetDataRange((uint)2560, (uint)458, rawProduct.Memory.Data));
-                                                        byte[] calcCRC = ComputeChecksum(lstBytes.ToArray());
+                                                        byte[] calcCRC = ComputeChecksum(GetDataRange(2560, 458, rawProduct.Memory.Data));
                                                         rawProduct.Memory.Data[2548] = calcCRC[0];
                                                         rawProduct.Memory.Data[2549] = calcCRC[1];
                                                     }
@@ -1031,18 +1017,18 @@ namespace CydaRen
                                                                         rawProduct.Memory.Data[index] = payload[indexMem].Memory.Data[index];
                                                                     }
 
-                                                                    lstBytes.AddRange(GetDataRange((uint)9, (uint)1, rawProduct.Memory.Data));
-                                                                    lstBytes.AddRange(GetDataRange((uint)12, 28, rawProduct.Memory.Data));
-                                                                    lstBytes.AddRange(GetDataRange((uint)57, 69, rawProduct.Memory.Data));
+                                                                    lstBytes.AddRange(GetDataRange(9, 1, rawProduct.Memory.Data));
+                                                                    lstBytes.AddRange(GetDataRange(12, 28, rawProduct.Memory.Data));
+                                                                    lstBytes.AddRange(GetDataRange(57, 69, rawProduct.Memory.Data));
 
                                                                     byte wifiType = rawProduct.Memory.Data[76];
                                                                     if (wifiType == 5)  //2xP Edge Reg / GPS
                                                                     {
-                                                                        lstBytes.AddRange(GetDataRange((uint)698, 5, rawProduct.Memory.Data));
+                                                                        lstBytes.AddRange(GetDataRange(698, 5, rawProduct.Memory.Data));
                                                                     }
                                                                     else if (wifiType == 3 || wifiType > 5)  //2xP Held Reg / Held GPS
                                                                     {
-                                                                        lstBytes.AddRange(GetDataRange((uint)697, 6, rawProduct.Memory.Data));
+                                                                        lstBytes.AddRange(GetDataRange(697, 6, rawProduct.Memory.Data));
                                                                     }
 
                                                                     byte[] calcCRC = ComputeChecksum(lstBytes.ToArray());
@@ -1149,18 +1135,18 @@ namespace CydaRen
                                                                         rawProduct.Memory.Data[index] = payload[indexMem].Memory.Data[index];
                                                                     }
 
-                                                                    lstBytes.AddRange(GetDataRange((uint)9, (uint)1, rawProduct.Memory.Data));
-                                                                    lstBytes.AddRange(GetDataRange((uint)12, 28, rawProduct.Memory.Data));
-                                                                    lstBytes.AddRange(GetDataRange((uint)57, 69, rawProduct.Memory.Data));
+                                                                    lstBytes.AddRange(GetDataRange(9, 1, rawProduct.Memory.Data));
+                                                                    lstBytes.AddRange(GetDataRange(12, 28, rawProduct.Memory.Data));
+                                                                    lstBytes.AddRange(GetDataRange(57, 69, rawProduct.Memory.Data));
 
                                                                     byte wifiType = rawProduct.Memory.Data[76];
                                                                     if (wifiType == 5)  //2xP Edge Reg / GPS
                                                                     {
-                                                                        lstBytes.AddRange(GetDataRange((uint)698, 5, rawProduct.Memory.Data));
+                                                                        lstBytes.AddRange(GetDataRange(698, 5, rawProduct.Memory.Data));
                                                                     }
                                                                     else if (wifiType == 3 || wifiType > 5)  //2xP Held Reg / Held GPS
                                                                     {
-                                                                        lstBytes.AddRange(GetDataRange((uint)697, 6, rawProduct.Memory.Data));
+                                                                        lstBytes.AddRange(GetDataRange(697, 6, rawProduct.Memory.Data));
                                                                     }
 
                                                                     byte[] calcCRC = ComputeChecksum(lstBytes.ToArray());
