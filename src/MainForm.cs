@@ -1371,8 +1371,8 @@ namespace CydaRen
                     //2xP firmware hang fix
                     if ((product.DeviceModel == DraveFenIO.DEVICE_TYPE.N24C16IA3 || (product.DeviceModel == DraveFenIO.DEVICE_TYPE.N24C16IA5)) && (somethingToFix))
                     {
-                        List<byte> SubArray = rawProduct.Memory.Data.GetRange(16, 5);
-                        if (SubArray.Contains(0xFF))
+                        List<byte> firmwareBytes = rawProduct.Memory.Data.GetRange(16, 5);
+                        if (firmwareBytes.Contains(firmwareDummyValue))
                         {
                             status = DraveFenIO.DraveFenDLL.LT_RestoreFromBackup(loggerHandles[indexPort]);
                             if (status == DraveFenIO.ERROR_CODES.ERR_NONE)
