@@ -21,7 +21,7 @@ namespace CydaRen
     public class MainForm : Form
     {
         private readonly static string CarriageReturn = Environment.NewLine;
-        static bool iCancelDownload = false;
+        static bool cancelScan = false;
 
         private System.ComponentModel.IContainer components;
         private System.Windows.Forms.TextBox textBox;
@@ -40,7 +40,7 @@ namespace CydaRen
             this.StartPosition = FormStartPosition.Manual;
             var workingArea = Screen.FromPoint(Cursor.Position).Bounds;
             this.Location = new Point(workingArea.Left + workingArea.Width / 2 - 225, workingArea.Top + workingArea.Height / 2 - 150);
-            iCancelDownload = false;
+            cancelScan = false;
         }
         #endregion
 
@@ -427,7 +427,7 @@ namespace CydaRen
                 //Update dialog 
                 this.textBox.Invoke((MethodInvoker)delegate () { this.textBox.Text = Properties.Resources.FoundHxFiles + filePaths.Count + "..."; });
 
-                if (iCancelDownload)
+                if (cancelScan)
                 {
                     return;
                 }
@@ -499,7 +499,7 @@ namespace CydaRen
                 AppendMessageToTextBox($"No device memory files found on this computer{CarriageReturn}");
             }
 
-            if (iCancelDownload)
+            if (cancelScan)
             {
                 return;
             }
